@@ -1,14 +1,20 @@
-// Stand-in for Unity Netcode for GameObjects and its transports: one kept NetworkManager; the host's
-// NetworkBehaviours spawn on the first network tick, and Harmony routes each [Rpc] method to the peer
-// that its SendTo names.
+// Stand-in for Unity Netcode for GameObjects and its transports: one kept NetworkManager; peers talk
+// JSON lines over TCP on this machine, handled on the main thread; the host's NetworkBehaviours spawn
+// on the first network tick, and Harmony routes each [Rpc] method to the peers that its SendTo names.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json;
+using System.Threading;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Steamworks;
 
 namespace Unity.Netcode
 {
@@ -31,7 +37,11 @@ namespace Unity.Netcode
 		public ulong SenderClientId;
 	}
 
-	public abstract class NetworkTransport : MonoBehaviour { }
+	public abstract class NetworkTransport : MonoBehaviour
+	{
+		internal abstract (string address, int port) Listen { get; }
+		internal abstract (string address, int port) Connect { get; }
+	}
 
 	public class NetworkConfig
 	{
@@ -40,7 +50,11 @@ namespace Unity.Netcode
 
 	public class NetworkSceneManager
 	{
-		public void LoadScene(string sceneName, LoadSceneMode loadSceneMode) => UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName);
+		public void LoadScene(string sceneName, LoadSceneMode loadSceneMode)
+		{
+			UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName);
+			NetworkManager.Singleton.SendToClients("scene", sceneName);
+		}
 	}
 
 	public class NetworkBehaviour : MonoBehaviour
@@ -66,6 +80,50 @@ namespace Unity.Netcode
 		private static bool bypass;
 		private List<NetworkBehaviour> spawned = new();
 		private bool spawnDue;
+		private readonly ConcurrentQueue<(Peer peer, string line)> inbox = new();
+		private readonly Dictionary<ulong, Peer> clients = new();
+		private TcpListener listener;
+		private Peer server;
+		private ulong nextClientId;
+		private int session;
+
+		/// <summary>
+		/// One connection; what it receives goes to the inbox, and its end as a null line.
+		/// </summary>
+		private class Peer
+		{
+			public ulong id;
+			public readonly int session;
+			private readonly TcpClient tcp;
+			private readonly StreamWriter writer;
+
+			public Peer(TcpClient tcp, int session)
+			{
+				this.tcp = tcp;
+				this.session = session;
+				writer = new StreamWriter(tcp.GetStream()) { AutoFlush = true };
+			}
+
+			public void Send(params object[] message)
+			{
+				try { writer.WriteLine(JsonSerializer.Serialize(message)); } catch (Exception) { }
+			}
+
+			public void Close() => tcp.Close();
+
+			public void Receive(ConcurrentQueue<(Peer, string)> inbox) => Background(() =>
+			{
+				try
+				{
+					var reader = new StreamReader(tcp.GetStream());
+					for (string line; (line = reader.ReadLine()) != null;) inbox.Enqueue((this, line));
+				}
+				catch (Exception) { }
+				inbox.Enqueue((this, null));
+			});
+		}
+
+		private static void Background(ThreadStart work) => new Thread(work) { IsBackground = true }.Start();
 
 		static NetworkManager()
 		{
@@ -94,27 +152,90 @@ namespace Unity.Netcode
 		public bool StartHost()
 		{
 			if (IsListening) return false;
-			IsListening = IsHost = spawnDue = true;
-			LocalClientId = 0;
-			DisconnectReason = "";
+			var (address, port) = NetworkConfig.NetworkTransport.Listen;
+			try
+			{
+				listener = new TcpListener(IPAddress.Parse(address), port);
+				// SO_REUSEADDR, so that a new host can listen while the last one's connections linger.
+				listener.Server.SetRawSocketOption(1, 2, BitConverter.GetBytes(1));
+				listener.Start();
+			}
+			catch (Exception e)
+			{
+				Debug.LogError(e.Message);
+				return false;
+			}
+			Begin();
+			IsHost = spawnDue = true;
+			nextClientId = 1;
+			var (accepting, current) = (listener, session);
+			Background(() =>
+			{
+				try
+				{
+					while (true)
+					{
+						var peer = new Peer(accepting.AcceptTcpClient(), current);
+						inbox.Enqueue((peer, "[\"accept\"]"));
+						peer.Receive(inbox);
+					}
+				}
+				catch (Exception) { }
+			});
 			return true;
 		}
 
 		public bool StartClient()
 		{
 			if (IsListening) return false;
-			IsListening = true;
-			DisconnectReason = "";
+			Begin();
+			var ((address, port), current) = (NetworkConfig.NetworkTransport.Connect, session);
+			// A connect that fails, or an address that isn't one, leaves the client waiting until Shutdown.
+			Background(() =>
+			{
+				try
+				{
+					var tcp = new TcpClient();
+					tcp.Connect(IPAddress.Parse(address), port);
+					new Peer(tcp, current).Receive(inbox);
+				}
+				catch (Exception) { }
+			});
 			return true;
 		}
 
-		public void DisconnectClient(ulong clientId, string reason) { }
+		private void Begin()
+		{
+			session++;
+			IsListening = true;
+			LocalClientId = 0;
+			DisconnectReason = "";
+		}
+
+		public void DisconnectClient(ulong clientId, string reason)
+		{
+			if (!clients.Remove(clientId, out var peer)) return;
+			peer.Send("bye", reason);
+			peer.Close();
+			OnClientDisconnectCallback?.Invoke(clientId);
+		}
+
+		internal void SendToClients(params object[] message)
+		{
+			foreach (var peer in clients.Values) peer.Send(message);
+		}
 
 		/// <summary>
 		/// Closes everything and despawns, without firing callbacks here.
 		/// </summary>
 		public void Shutdown()
 		{
+			session++;
+			listener?.Stop();
+			server?.Close();
+			foreach (var peer in clients.Values) peer.Close();
+			(listener, server) = (null, null);
+			clients.Clear();
 			spawned.ForEach(b => b.IsSpawned = false);
 			spawned.Clear();
 			IsListening = IsHost = spawnDue = false;
@@ -126,6 +247,48 @@ namespace Unity.Netcode
 			{
 				spawnDue = false;
 				Spawn();
+			}
+			while (inbox.TryDequeue(out var item)) Handle(item.peer, item.line);
+		}
+
+		private void Handle(Peer peer, string line)
+		{
+			if (peer.session != session)
+			{
+				peer.Close();
+				return;
+			}
+			if (line == null)
+			{
+				// The server loses that client; a client loses the server and keeps the reason it was sent.
+				if (clients.Remove(peer.id)) OnClientDisconnectCallback?.Invoke(peer.id);
+				else if (peer == server) OnClientDisconnectCallback?.Invoke(LocalClientId);
+				return;
+			}
+			var message = JsonDocument.Parse(line).RootElement;
+			switch (message[0].GetString())
+			{
+				case "accept":
+					peer.id = nextClientId++;
+					clients[peer.id] = peer;
+					peer.Send("hello", peer.id, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+					OnClientConnectedCallback?.Invoke(peer.id);
+					break;
+				case "hello":
+					server = peer;
+					LocalClientId = message[1].GetUInt64();
+					UnityEngine.SceneManagement.SceneManager.LoadScene(message[2].GetString());
+					Spawn();
+					break;
+				case "scene":
+					UnityEngine.SceneManagement.SceneManager.LoadScene(message[1].GetString());
+					break;
+				case "bye":
+					DisconnectReason = message[1].GetString();
+					break;
+				case "rpc":
+					Run(message[1].GetString(), message[2].GetString(), message[3], peer.id);
+					break;
 			}
 		}
 
@@ -148,11 +311,13 @@ namespace Unity.Netcode
 				return true;
 			}
 			var nm = Singleton;
-			var args = JsonSerializer.SerializeToElement(__args);
-			if (nm.IsHost && __originalMethod.GetCustomAttribute<RpcAttribute>().target == SendTo.Server)
+			var message = new object[] { "rpc", __instance.GetType().Name, __originalMethod.Name, __args };
+			if (__originalMethod.GetCustomAttribute<RpcAttribute>().target == SendTo.NotServer)
 			{
-				nm.Run(__instance.GetType().Name, __originalMethod.Name, args, nm.LocalClientId);
+				if (nm.IsHost) nm.SendToClients(message);
 			}
+			else if (nm.IsHost) nm.Run(__instance.GetType().Name, __originalMethod.Name, JsonSerializer.SerializeToElement(__args), nm.LocalClientId);
+			else nm.server?.Send(message);
 			return false;
 		}
 
@@ -182,6 +347,8 @@ namespace Unity.Netcode.Transports.UTP
 		}
 
 		public ConnectionAddressData ConnectionData;
+		internal override (string address, int port) Listen => (ConnectionData.ServerListenAddress, ConnectionData.Port);
+		internal override (string address, int port) Connect => (ConnectionData.Address, ConnectionData.Port);
 
 		public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null) =>
 			ConnectionData = new() { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress ?? ipv4Address };
@@ -193,5 +360,10 @@ namespace Netcode.Transports
 	public class SteamNetworkingSocketsTransport : Unity.Netcode.NetworkTransport
 	{
 		public ulong ConnectToSteamID;
+
+		// Steam's relay stands in as a port on this machine, derived from the host's Steam id.
+		private static (string, int) On(ulong steamId) => ("127.0.0.1", 20000 + (int)(steamId % 40000));
+		internal override (string address, int port) Listen => On(SteamUser.GetSteamID().m_SteamID);
+		internal override (string address, int port) Connect => On(ConnectToSteamID);
 	}
 }
