@@ -39,7 +39,7 @@ public class NetworkClientDataManager : NetworkBehaviour
 
     public override void OnNetworkSpawn()
     {
-        if(NetworkManager.Singleton.NetworkConfig.NetworkTransport is SteamNetworkingSocketsTransport) isSteamLobby = true;
+        isSteamLobby = NetworkManager.Singleton.NetworkConfig.NetworkTransport is SteamNetworkingSocketsTransport;
 
         ulong localClientId = NetworkManager.Singleton.LocalClientId;
 

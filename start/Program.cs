@@ -53,6 +53,7 @@ public static class Program
 			case "join": Type("Address", arg); Press("Join LAN"); break;
 			case "hoststeam": Press("Host Steam"); break;
 			case "joinsteam": Press("Join Steam"); break;
+			case "steamjoin": if (ulong.TryParse(arg, out var friend)) SteamFriends.JoinGame(friend); break;
 			case "name": Type("Name", arg); break;
 			case "kick":
 				var card = Engine.Visible(Engine.roots.ToList()).Where(g => g.name == "PlayerCard").ElementAtOrDefault(int.TryParse(arg, out var n) ? n - 1 : -1);

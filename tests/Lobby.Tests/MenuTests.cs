@@ -22,7 +22,8 @@ public class MenuTests
 		Assert.Contains("<Host Steam> (can't press)\n<Join Steam> (can't press)", screen);
 		player.Type("hoststeam");
 		player.Type("host");
-		Assert.DoesNotContain("Steam host", player.WaitFor("== Lobby") + player.Log);
+		player.WaitFor("== Lobby");
+		Assert.DoesNotContain("Steam host", player.Output);
 	}
 
 	[Fact]
@@ -79,6 +80,6 @@ public class MenuTests
 		player.Type("host");
 		player.WaitFor("[Name: LAN Player 0]");
 		Assert.Equal(0, player.Close(last));
-		Assert.Single(player.Log.Split('\n'), line => line == "SteamAPI.Shutdown");
+		Assert.Single(player.Output.Split('\n'), line => line == "SteamAPI.Shutdown");
 	}
 }

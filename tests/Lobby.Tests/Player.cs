@@ -13,7 +13,7 @@ public sealed class Player : IDisposable
 	private readonly Process process;
 	private string current = "";
 	public readonly List<(DateTime at, string text)> Screens = new();
-	public string Output = "", Log = "";
+	public string Output = "";
 
 	public Player(string steamUser = null, string steamDir = null)
 	{
@@ -26,7 +26,7 @@ public sealed class Player : IDisposable
 		if (steamDir != null) start.Environment["STEAM_STANDIN_DIR"] = steamDir;
 		process = Process.Start(start);
 		process.OutputDataReceived += (_, e) => Read(e.Data);
-		process.ErrorDataReceived += (_, e) => { lock (this) Log += e.Data + "\n"; };
+		process.ErrorDataReceived += (_, e) => { lock (this) Output += e.Data + "\n"; };
 		process.BeginOutputReadLine();
 		process.BeginErrorReadLine();
 		WaitFor("== Main_Menu");
@@ -48,7 +48,7 @@ public sealed class Player : IDisposable
 	public void Type(string line) => process.StandardInput.WriteLine(line);
 
 	/// <summary>
-	/// Waits until the latest screen (or, with inOutput, anything printed) holds the text, and returns that screen.
+	/// Waits until the latest screen (or, with inOutput, anything printed or logged) holds the text, and returns that screen.
 	/// </summary>
 	public string WaitFor(string text, bool inOutput = false, int seconds = 15)
 	{
@@ -56,7 +56,7 @@ public sealed class Player : IDisposable
 		{
 			lock (this) if ((inOutput ? Output : Screen).Contains(text)) return Screen;
 		}
-		throw new Xunit.Sdk.XunitException($"'{text}' never showed. Screen:\n{Screen}\nLog:\n{Log}");
+		throw new Xunit.Sdk.XunitException($"'{text}' never showed. Screen:\n{Screen}\nOutput:\n{Output}");
 	}
 
 	/// <summary>
