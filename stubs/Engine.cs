@@ -74,7 +74,7 @@ namespace UnityEngine
 					}
 				}
 			}
-			Engine.Awaken(copy);
+			Engine.Awaken(new[] { copy });
 			return copy;
 		}
 
@@ -159,8 +159,8 @@ namespace UnityEngine
 		internal static IEnumerable<GameObject> Visible(IEnumerable<GameObject> from) =>
 			from.Where(g => g.activeSelf && !g.dead).SelectMany(g => Visible(g.children.ToList()).Prepend(g));
 
-		internal static IEnumerable<MonoBehaviour> Behaviours() =>
-			Visible(roots.ToList()).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+		internal static List<MonoBehaviour> Behaviours(IEnumerable<GameObject> from) =>
+			Visible(from).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
 		internal static void Call(object target, string method)
 		{
@@ -174,9 +174,9 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void Awaken(GameObject root)
+		internal static void Awaken(IEnumerable<GameObject> from)
 		{
-			foreach (var b in Visible(new[] { root }).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
+			foreach (var b in Behaviours(from))
 			{
 				if (b.awoken || b.gameObject.dead) continue;
 				b.awoken = true;
@@ -195,7 +195,7 @@ namespace UnityEngine
 		internal static void Frame()
 		{
 			SceneManager.LoadPending();
-			foreach (var b in Behaviours())
+			foreach (var b in Behaviours(roots.ToList()))
 			{
 				if (b.gameObject.dead || !b.awoken) continue;
 				if (!b.started)
@@ -278,7 +278,7 @@ namespace UnityEngine.SceneManagement
 			foreach (var g in Engine.roots.Where(g => !g.kept).ToList()) Engine.Kill(g);
 			active = new Scene { buildIndex = index, name = scenes[index].name };
 			scenes[index].build();
-			foreach (var g in Engine.roots.ToList()) Engine.Awaken(g);
+			Engine.Awaken(Engine.roots.ToList());
 		}
 	}
 }

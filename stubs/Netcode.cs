@@ -294,7 +294,7 @@ namespace Unity.Netcode
 
 		private void Spawn()
 		{
-			spawned = Engine.Behaviours().OfType<NetworkBehaviour>().ToList();
+			spawned = Engine.Behaviours(Engine.roots.ToList()).OfType<NetworkBehaviour>().ToList();
 			foreach (var b in spawned)
 			{
 				b.IsSpawned = true;
