@@ -25,16 +25,14 @@ public sealed class Player : IDisposable
 		if (steamUser != null) start.Environment["STEAM_STANDIN_USER"] = steamUser;
 		if (steamDir != null) start.Environment["STEAM_STANDIN_DIR"] = steamDir;
 		process = Process.Start(start);
-		process.OutputDataReceived += (_, e) => Read(e.Data);
+		new Thread(() => { for (string line; (line = process.StandardOutput.ReadLine()) != null;) Read(line); }).Start();
 		process.ErrorDataReceived += (_, e) => { lock (this) Output += e.Data + "\n"; };
-		process.BeginOutputReadLine();
 		process.BeginErrorReadLine();
 		WaitFor("== Main_Menu");
 	}
 
 	private void Read(string line)
 	{
-		if (line == null) return;
 		lock (this)
 		{
 			Output += line + "\n";
