@@ -25,11 +25,16 @@ public sealed class Player : IDisposable
 		if (steamUser != null) start.Environment["STEAM_STANDIN_USER"] = steamUser;
 		if (steamDir != null) start.Environment["STEAM_STANDIN_DIR"] = steamDir;
 		process = Process.Start(start);
-		new Thread(() => { for (string line; (line = process.StandardOutput.ReadLine()) != null;) Read(line); }).Start();
-		process.ErrorDataReceived += (_, e) => { lock (this) Output += e.Data + "\n"; };
-		process.BeginErrorReadLine();
+		Pump(process.StandardOutput, Read);
+		Pump(process.StandardError, line => { lock (this) Output += line + "\n"; });
 		WaitFor("== Main_Menu");
 	}
+
+	/// <summary>
+	/// Reads a stream's lines on a thread of its own, so that a busy thread pool can't delay them.
+	/// </summary>
+	private static void Pump(StreamReader reader, Action<string> read) =>
+		new Thread(() => { for (string line; (line = reader.ReadLine()) != null;) read(line); }).Start();
 
 	private void Read(string line)
 	{
