@@ -17,13 +17,13 @@ public class MainMenuLANController : MonoBehaviour
         transport.SetConnectionData(selfIp, 12345, "0.0.0.0");
 
         NetworkManager.Singleton.NetworkConfig.NetworkTransport = transport;
+        NetworkClientDataManager.Singleton.ClearData();
         var success = NetworkManager.Singleton.StartHost();
         Debug.Log("Starting LAN host! Success: " + success);
 
         if(success)
         {            
             SceneController.Singleton.LoadSceneNetworked("Lobby");
-            NetworkClientDataManager.Singleton.ClearData();
         }
     }
     public void JoinLAN()

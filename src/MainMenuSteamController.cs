@@ -16,6 +16,11 @@ public class MainMenuSteamController : MonoBehaviour
             _joinRequestCallback = Callback<GameRichPresenceJoinRequested_t>.Create(OnRichPresenceJoinRequested);
         }
     }
+
+    private void OnDestroy()
+    {
+        _joinRequestCallback?.Dispose();
+    }
     
     public void HostSteam()
     {
@@ -26,13 +31,13 @@ public class MainMenuSteamController : MonoBehaviour
 
         SteamFriends.SetRichPresence("connect", SteamUser.GetSteamID().ToString());
 
+        NetworkClientDataManager.Singleton.ClearData();
         var success = NetworkManager.Singleton.StartHost();
         Debug.Log("Starting Steam host! Success: " + success);
 
         if(success)
         {            
             SceneController.Singleton.LoadSceneNetworked("Lobby");
-            NetworkClientDataManager.Singleton.ClearData();
         }
     }
 

@@ -32,7 +32,7 @@ public class SceneController : MonoBehaviour
 
     public void NextScene()
     {
-        if (SceneManager.GetActiveScene().buildIndex + 1 <= SceneManager.sceneCount) 
+        if (SceneManager.GetActiveScene().buildIndex + 1 < SceneManager.sceneCountInBuildSettings) 
         {
             SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex + 1);
         }
@@ -49,7 +49,7 @@ public class SceneController : MonoBehaviour
     /// </summary>
     public void LoadScene(int index)
     {
-        if (index < SceneManager.sceneCount) 
+        if (index >= 0 && index < SceneManager.sceneCountInBuildSettings) 
         {
             SceneManager.LoadScene(index);
         }

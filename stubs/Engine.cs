@@ -263,10 +263,7 @@ namespace UnityEngine.SceneManagement
 		private static Scene active = new() { buildIndex = -1 };
 		private static int? pending;
 
-		/// <summary>
-		/// Only one scene is loaded at a time here.
-		/// </summary>
-		public static int sceneCount => 1;
+		public static int sceneCountInBuildSettings => scenes.Length;
 		public static Scene GetActiveScene() => active;
 		public static void LoadScene(int index) => pending = index;
 		public static void LoadScene(string name) => pending = Array.FindIndex(scenes, s => s.name == name);

@@ -27,12 +27,15 @@ namespace Steamworks
 	{
 		public delegate void DispatchDelegate(T param);
 		internal static readonly List<DispatchDelegate> handlers = new();
+		private DispatchDelegate func;
 
 		public static Callback<T> Create(DispatchDelegate func)
 		{
 			handlers.Add(func);
-			return new();
+			return new() { func = func };
 		}
+
+		public void Dispose() => handlers.Remove(func);
 	}
 
 	public static class SteamAPI
