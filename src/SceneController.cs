@@ -27,7 +27,7 @@ public class SceneController : MonoBehaviour
     /// </summary>
     void Start()
     {
-        StartCoroutine(WaitTwoSeconds());
+        StartCoroutine(WaitOneSecond());
     }
 
     public void NextScene()
@@ -38,7 +38,7 @@ public class SceneController : MonoBehaviour
         }
     }
 
-    IEnumerator WaitTwoSeconds()
+    IEnumerator WaitOneSecond()
     {
         yield return new WaitForSeconds(1);
         NextScene();
