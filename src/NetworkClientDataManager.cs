@@ -135,7 +135,7 @@ public class NetworkClientDataManager : NetworkBehaviour
     {
         if(!IsSpawned || !ContainsData()) return "???'s Game";
 
-        return connectedClientData[0].nickname + "'s Game";
+        return connectedClientData[NetworkManager.ServerClientId].nickname + "'s Game";
     }
     
     public ClientData[] GetAllClientData()

@@ -67,6 +67,7 @@ namespace Unity.Netcode
 	public class NetworkManager : MonoBehaviour
 	{
 		public static NetworkManager Singleton { get; private set; }
+		public const ulong ServerClientId = 0;
 
 		public NetworkConfig NetworkConfig = new();
 		public NetworkSceneManager SceneManager = new();
