@@ -30,7 +30,7 @@ public class MainMenuController : MonoBehaviour
     private void SteamNotInitialized()
     {
         welcomeText.text = "Welcome Player";
-        connectionText.text = ("Steam <color=#e67864>NOT</color> Connected");
+        connectionText.text = "Steam <color=#e67864>NOT</color> Connected";
         hostSteamButton.interactable = false;
         joinSteamButton.interactable = false;
     }
